@@ -22,9 +22,6 @@ namespace TorleTec.Rqa.Db.Context
 {
 	public class RqaContext
 	{
-		public List<FeatureRegion> FeatureRegions = File.ReadAllLines("interface-texts.txt")
-			.Where(x => x.Trim().Length > 0)
-			.Select(x => (FeatureRegion)new TextRegion { Text = x.Trim() })
-			.ToList();
+		public List<FeatureRegion> FeatureRegions = File.ReadAllLines("interface-texts.txt").Select(x => (FeatureRegion)new TextRegion { Text = x }).ToList();
 	}
 }
