@@ -122,7 +122,7 @@ namespace OCR
 					Cv2.DrawContours(contourMask, contours, i, Scalar.White, -1, maxLevel: int.MaxValue);
 					// Filling the convex hull covers holes that the contour fill would leave open
 					// inside the panel.
-					Cv2.FillConvexPoly(contourMask, contour, Scalar.White);
+					Cv2.FillConvexPoly(contourMask, contour.ConvexHull(), Scalar.White);
 
 					// negate monochromatic subimage
 					Cv2.BitwiseNot(paddedImage, paddedImage, contourMask);

@@ -113,21 +113,20 @@ namespace OCR
         // A blank first row is skipped so that the first cut is not placed at 0, because 0 is
         // already added below.
         int start = nonZeros.At<int>(0) == 0 ? 1 : 0;
-        int last = nonZeros.At<int>(start);
+        int last = start < nonZeros.Rows ? nonZeros.At<int>(start) : 0;
         int length = nonZeros.Rows;
         List<int> values = new List<int>();
         values.Add(0);
         for (int i = start; i < length; i++)
         {
-          // At the last index, i + 1 reads one element past the end. The i == length - 1 test
-          // still forces the final cut to be recorded.
-          if ((nonZeros.At<int>(i + 1) - nonZeros.At<int>(i)) > 1 || i == length - 1)
+          // The last index always records the final cut, and there is no next element to read.
+          if (i == length - 1 || (nonZeros.At<int>(i + 1) - nonZeros.At<int>(i)) > 1)
           {
             var c = nonZeros.At<int>(i) - last;
             // The cut goes midway through each run of blank rows. For example, a run from 20 to 26
             // gives a cut at 23.
             values.Add(last + c / 2);
-            last = nonZeros.At<int>(i + 1);
+            if (i < length - 1) last = nonZeros.At<int>(i + 1);
           }
         }
         if (values.Last() != rowImage.Cols - 1)
@@ -194,7 +193,7 @@ namespace OCR
         }
         // The trailing blank run is always added as a final separation, even when it sits at the
         // line's right edge.
-        int endBreak = nonZeros.Last() - last;
+        int endBreak = nonZeros.Last() - last + 1;
         SeparationType endSeparation = endBreak >= Math.Round(avgGapSize * 2) ? SeparationType.MidWord : SeparationType.MidChar;
         separationAreas.Add(new SeparationArea() { Position = last + endBreak / 2, SeparationType = endSeparation });
       }
