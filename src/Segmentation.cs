@@ -113,8 +113,8 @@ namespace OCR
         // A blank first row is skipped so that the first cut is not placed at 0, because 0 is
         // already added below.
         int start = nonZeros.At<int>(0) == 0 ? 1 : 0;
-        int last = start < nonZeros.Rows ? nonZeros.At<int>(start) : 0;
         int length = nonZeros.Rows;
+        int last = start < length ? nonZeros.At<int>(start) : 0;
         List<int> values = new List<int>();
         values.Add(0);
         for (int i = start; i < length; i++)
