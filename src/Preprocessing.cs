@@ -46,14 +46,14 @@ namespace OCR
 			Mat local = LocalOtsuThreshold(sharpened.Clone(), unifiedOtsu.Clone(), numberOfBlocks, true);
 
 			// other method
-			AForge.Imaging.Filters.BradleyLocalThresholding thFilter = new BradleyLocalThresholding();
-			System.Drawing.Bitmap bitmap = sharpened.Clone().ToBitmap(); ;
+			BradleyLocalThresholding thFilter = new BradleyLocalThresholding();
+			System.Drawing.Bitmap bitmap = sharpened.Clone().ToBitmap();
 			bitmap = thFilter.Apply(bitmap);
 
 			// combine local and global methods
 			Mat output = CombineBinarized(local.Clone(), bitmap.ToMat().Clone(), numberOfBlocks);
 
-			Window w1 = new Window("binarization output", output);
+			new Window("binarization output", output);
 			// WaitKey(1) lets the window draw without blocking the pipeline.
 			Cv2.WaitKey(1);
 
@@ -87,13 +87,13 @@ namespace OCR
 			Cv2.MedianBlur(median, median, k);
 
 			//apply canny edge detector
-			Mat canny = new Mat();
+			Mat hierarchy = new Mat();
 			// Canny writes over median in place, so the contours come from the edge map and not
 			// from the blurred image.
 			Cv2.Canny(median, median, 50, 150, 3, true);
 
 			// find contours
-			Cv2.FindContours(median, out Mat[] contours, canny, RetrievalModes.CComp, ContourApproximationModes.ApproxSimple);
+			Cv2.FindContours(median, out Mat[] contours, hierarchy, RetrievalModes.CComp, ContourApproximationModes.ApproxSimple);
 
 			// draw filled contours
 			Mat mask = median.EmptyClone().SetTo(0);
@@ -166,9 +166,9 @@ namespace OCR
 		/// <param name="image"></param>
 		/// <param name="globalOtsu"></param>
 		/// <param name="numberOfBlocks"></param>
-		/// <param name="cobineLocalGlobal"></param>
+		/// <param name="combineLocalGlobal"></param>
 		/// <returns></returns>
-		private static Mat LocalOtsuThreshold(Mat image, Mat globalOtsu, int numberOfBlocks, bool cobineLocalGlobal)
+		private static Mat LocalOtsuThreshold(Mat image, Mat globalOtsu, int numberOfBlocks, bool combineLocalGlobal)
 		{
 			// When the size is not divisible by the block count, the remainder pixels on the right
 			// and bottom are never visited.
@@ -195,7 +195,7 @@ namespace OCR
 				}
 			}
 
-			if (cobineLocalGlobal) return globalOtsu;
+			if (combineLocalGlobal) return globalOtsu;
 			return image;
 		}
 
