@@ -23,30 +23,30 @@ namespace OCR
       // White padding of 10 rows and 15 columns keeps smeared runs from reaching the image edge;
       // the later SubMat crops exactly these margins off again.
       Cv2.CopyMakeBorder(eroded, paddedImg, 10, 10, 15, 15, BorderTypes.Constant, new Scalar(255));
-      var rect = ApplyRLSA(paddedImg, 10, 5);
-      var rect2 = rect.SubMat(10, rect.Rows - 10, 15, rect.Cols - 15);
-      Mat edges = new Mat(rect2.Size(), rect2.Type());
-      Cv2.Canny(rect2, edges, 50, 200, 3, true);
+      var paddedSmeared = ApplyRLSA(paddedImg, 10, 5);
+      var smeared = paddedSmeared.SubMat(10, paddedSmeared.Rows - 10, 15, paddedSmeared.Cols - 15);
+      Mat edges = new Mat(smeared.Size(), smeared.Type());
+      Cv2.Canny(smeared, edges, 50, 200, 3, true);
       Mat hierarchy = new Mat();
       // Contours are found on the smeared image, not on the Canny edges, so the returned
       // rectangles are in the coordinates of the unpadded source.
-      Cv2.FindContours(rect2,out Mat[] contours,hierarchy,RetrievalModes.CComp,ContourApproximationModes.ApproxSimple);
-      Mat timage = src.Clone().CvtColor(ColorConversionCodes.GRAY2BGR,0);
+      Cv2.FindContours(smeared,out Mat[] contours,hierarchy,RetrievalModes.CComp,ContourApproximationModes.ApproxSimple);
+      Mat rectanglesImage = src.Clone().CvtColor(ColorConversionCodes.GRAY2BGR,0);
       List<Rect> rectangles = new List<Rect>(contours.Length);
       foreach (Mat contour in contours)
       {
         Rect rectangle = Cv2.BoundingRect(contour);
         // This drops specks (4 pixels wide or less, 10 high or less) and any box covering 90% or
         // more of the page width or height.
-        if (rectangle.Width > 4 && rectangle.Height > 10 && rectangle.Width  < 0.9 * rect2.Width && rectangle.Height < 0.9 * rect2.Height)
+        if (rectangle.Width > 4 && rectangle.Height > 10 && rectangle.Width  < 0.9 * smeared.Width && rectangle.Height < 0.9 * smeared.Height)
         {
           rectangles.Add(rectangle);
-          Cv2.Rectangle(timage, rectangle.TopLeft, rectangle.BottomRight, Scalar.Red, 1);
+          Cv2.Rectangle(rectanglesImage, rectangle.TopLeft, rectangle.BottomRight, Scalar.Red, 1);
         }
       }
       // This opens a debug window showing the kept boxes in red; WaitKey(1) lets the window draw
       // without blocking.
-      new Window("rectangles", timage);
+      new Window("rectangles", rectanglesImage);
       Cv2.WaitKey(1);
       return rectangles;
     }
