@@ -102,11 +102,11 @@ namespace OCR
 						// remove duplicates
 						var similarDistinctWords = similarWords.GroupBy(x => x).Select(g => g.Key).ToList();
 
-						// proportion of words that are correct
-						float correctWordsPropotion = 1 - (float)minDistance / similarDistinctWords.First().Length;
+						// proportion of characters that are correct
+						float correctCharactersProportion = 1 - (float)minDistance / similarDistinctWords.First().Length;
 
 						// we have decide that even when we find at least 75% correct characters than we replace the word with word from the dictionary
-						if (correctWordsPropotion >= 0.75)
+						if (correctCharactersProportion >= 0.75)
 						{
 							// Among the closest texts, the first one in database order is taken.
 							pw.Word = similarDistinctWords.First();
@@ -140,7 +140,7 @@ namespace OCR
 				var textBoxIndex = textBoxIndices[i];
 				// Words are split at IsLast flags; any characters after the last flagged one in a
 				// box produce no word.
-				var textBoxChars = classificationResults.FindAll(x => x.CharacterBox.RlsaBoundingBoxIndex == textBoxIndex).ToList();
+				var textBoxChars = classificationResults.FindAll(x => x.CharacterBox.RlsaBoundingBoxIndex == textBoxIndex);
 
 				// indices of last characters in words
 				var indicesOfLastChars = Enumerable.Range(0, textBoxChars.Count)
@@ -160,9 +160,9 @@ namespace OCR
 					if (lastCharIndex == lastIndex)
 					{
 						// choose index with max probability in one character word
-						var maxProbabilityIndices1 = FindMaxProbability(new List<ClassificationCombinedResult> { textBoxChars[lastIndex] });
-						var width1 = textBoxChars[lastIndex].CharacterBox.BoundingBox.Width;
-						var height1 = textBoxChars[lastIndex].CharacterBox.BoundingBox.Height;
+						var maxProbabilityIndices = FindMaxProbability(new List<ClassificationCombinedResult> { textBoxChars[lastIndex] });
+						var width = textBoxChars[lastIndex].CharacterBox.BoundingBox.Width;
+						var height = textBoxChars[lastIndex].CharacterBox.BoundingBox.Height;
 
 						wordsList.Add(new Word
 						{
@@ -174,18 +174,18 @@ namespace OCR
 									// A one-character word keeps only its single most probable
 									// label, so it gets a single candidate and is never scored
 									// against the dictionaries.
-									Word =  textBoxChars[lastIndex].DecodedLabels[maxProbabilityIndices1.First()],
-									Probability = textBoxChars[lastIndex].Probabilities[maxProbabilityIndices1.First()]
+									Word =  textBoxChars[lastIndex].DecodedLabels[maxProbabilityIndices.First()],
+									Probability = textBoxChars[lastIndex].Probabilities[maxProbabilityIndices.First()]
 								},
 							},
 							WordInBoxId = j,
 							Position = new Position
 							{
-								Center = new Point(textBoxChars[lastIndex].CharacterBox.BoundingBox.Left + width1 / 2, textBoxChars[lastIndex].CharacterBox.BoundingBox.Top + height1 / 2),
-								Height = height1,
-								Width = width1,
+								Center = new Point(textBoxChars[lastIndex].CharacterBox.BoundingBox.Left + width / 2, textBoxChars[lastIndex].CharacterBox.BoundingBox.Top + height / 2),
+								Height = height,
+								Width = width,
 								TopLeft = textBoxChars[lastIndex].CharacterBox.BoundingBox.TopLeft,
-								BoundingRect = new Rect(textBoxChars[lastIndex].CharacterBox.BoundingBox.TopLeft, new Size(width1, height1))
+								BoundingRect = new Rect(textBoxChars[lastIndex].CharacterBox.BoundingBox.TopLeft, new Size(width, height))
 							}
 						});
 
