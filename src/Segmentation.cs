@@ -235,11 +235,11 @@ namespace OCR
         Cv2.FindNonZero(subInverted, nonZeros);
         if (nonZeros.Empty())
           return false;
-        Rect b = Cv2.BoundingRect(nonZeros);
-        Mat newMat = croppedRect.SubMat(b);
+        Rect inkBox = Cv2.BoundingRect(nonZeros);
+        Mat ink = croppedRect.SubMat(inkBox);
         // For single characters, the ink's tight bounding box must be at most 40 wide and at least
         // 10 high, and the box must contain some non-white pixels.
-        return b.Width <= 40 && b.Height >= 10 && newMat.Mean().Val0 <= 254;
+        return inkBox.Width <= 40 && inkBox.Height >= 10 && ink.Mean().Val0 <= 254;
       }
       // Lines must be 10 to 50 pixels high and neither fully white (mean 255) nor almost fully
       // black.
